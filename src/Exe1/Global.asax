@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Exe1.WebApiApplication" Language="C#" %>

@@ -8,6 +8,7 @@ namespace WebApplication1.Controllers
     public class PersonController : ApiController
     {
         //api/person POST +ADD
+        [Route("api/person")]
         public void PostAdd([FromBody] Person p)
         {
                 p.insert();

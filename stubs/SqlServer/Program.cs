@@ -313,23 +313,25 @@ namespace SqlServer
                 for (int i = 0; i < kinds.Length; i++)
                 {
                     bool isNull = reader.IsDBNull(i);
-                    if (kinds[i] == 's')
+                    if (isNull && kinds[i] == 's')
                     {
-                        byte[] text = isNull ? null : Encoding.Unicode.GetBytes(Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture));
-                        w.Write(isNull ? ulong.MaxValue : (ulong)text.Length);
-                        if (text != null && text.Length > 0)
-                        {
-                            w.Write(text.Length);
-                            w.Write(text);
-                        }
-                        if (text != null)
-                        {
-                            w.Write(0);
-                        }
+                        w.Write(ulong.MaxValue);
                     }
                     else if (isNull)
                     {
                         w.Write((byte)0);
+                    }
+                    else if (kinds[i] == 's')
+                    {
+                        // NVARCHAR(MAX) as PLP: total length, one chunk, terminator
+                        byte[] text = Encoding.Unicode.GetBytes(Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture));
+                        w.Write((ulong)text.Length);
+                        if (text.Length > 0)
+                        {
+                            w.Write(text.Length);
+                            w.Write(text);
+                        }
+                        w.Write(0);
                     }
                     else if (kinds[i] == 'i')
                     {

@@ -51,14 +51,22 @@ namespace Exe1.Tests
                 HttpResponseMessage response = await client.PostAsync("api/FileUpload", form);
 
                 Assert.Equal(HttpStatusCode.Created, response.StatusCode);
-                Assert.Equal("[\"../usersImages/test-first.png\",\"../usersImages/test-second.png\"]", await response.Content.ReadAsStringAsync());
-                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "test-first.png")));
-                Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine(folder, "test-second.png")));
+                Assert.Equal("[\"../usersImages/xtest-first.png\",\"../usersImages/xtest-second.png\"]", await response.Content.ReadAsStringAsync());
+                Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine(folder, "xtest-second.png")));
+
+                // another user's picture of the same name is kept beside the first
+                MultipartFormDataContent other = new MultipartFormDataContent();
+                other.Add(new StringContent("y"), "name");
+                other.Add(new ByteArrayContent(new byte[] { 6 }), "first", "test-first.png");
+                Assert.Equal(HttpStatusCode.Created, (await client.PostAsync("api/FileUpload", other)).StatusCode);
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "xtest-first.png")));
+                Assert.Equal(new byte[] { 6 }, File.ReadAllBytes(Path.Combine(folder, "ytest-first.png")));
             }
             finally
             {
-                File.Delete(Path.Combine(folder, "test-first.png"));
-                File.Delete(Path.Combine(folder, "test-second.png"));
+                File.Delete(Path.Combine(folder, "xtest-first.png"));
+                File.Delete(Path.Combine(folder, "xtest-second.png"));
+                File.Delete(Path.Combine(folder, "ytest-first.png"));
             }
         }
 

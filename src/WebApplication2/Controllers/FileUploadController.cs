@@ -32,7 +32,7 @@ namespace WebApplication2.Controllers
                     if (postedFile != null)
                     {
                         //הקריאה הרביעית
-                        string fileName = postedFile.FileName.Split('\\').Last();
+                        string fileName = Path.GetFileName(prefix + postedFile.FileName.Split('\\').Last());
                         var filePath = Path.Combine(HostingEnvironment.MapPath("~/usersImages"), fileName);
                         postedFile.SaveAs(filePath);
                         list.Add("../usersImages/" + fileName);

@@ -61,7 +61,7 @@ public class DBservices
         {
             int personId = (int)cmd.ExecuteScalar();
 
-            foreach (int hobbie in person.Hobbies)
+            foreach (int hobbie in person.Hobbies ?? new int[0])
             {
                 insertHob += "insert into hobbieforuserNew (id,hob_id) values(" + personId + "," + hobbie + ");";
             }
@@ -69,7 +69,7 @@ public class DBservices
             //מבצע את הפקודה
             SqlCommand cmdHob1 = CreateCommand(insertHob, con);
 
-            int numEffected = cmdHob1.ExecuteNonQuery();
+            int numEffected = insertHob == "" ? 1 : cmdHob1.ExecuteNonQuery(); // no hobbies: the person row alone
             return numEffected;
         }
         catch (SqlException sqlEx)
@@ -287,12 +287,13 @@ public class DBservices
 
 
         //delete command
-    public int deleteRow(String tablename,int id ,SqlConnection con)
+    public int deleteRow(String tablename,int id ,SqlConnection con, SqlTransaction tran)
     {
         SqlCommand cmd;
         string command = "";
         command = "DELETE FROM " + tablename + " WHERE id =" + id;
         cmd = CreateCommand(command, con);
+        cmd.Transaction = tran;
         try
         {
             return cmd.ExecuteNonQuery();
@@ -324,28 +325,32 @@ public class DBservices
         }
 
         update = BuildUpdateDetailsCommand(p, tableName);
-        int deleted = deleteRow("hobbieForUserNew", p.Id, con);
+        SqlTransaction tran = con.BeginTransaction(); // the old hobbies go only with the new details and hobbies
         insertHob = "";
         SqlCommand cmd = CreateCommand(update, con);
+        cmd.Transaction = tran;
         AddPersonParameters(cmd, p);
         try
         {
+            int deleted = deleteRow("hobbieForUserNew", p.Id, con, tran);
             int numAffected = cmd.ExecuteNonQuery();
 
-            foreach (int hobbie in p.Hobbies)
+            foreach (int hobbie in p.Hobbies ?? new int[0])
             {
                 insertHob += "insert into hobbieforuserNew (id,hob_id) values(" + p.Id + "," + hobbie + ");";
             }
 
             //מבצע את הפקודה
             SqlCommand cmdHob1 = CreateCommand(insertHob, con);
+            cmdHob1.Transaction = tran;
 
-            int numEffected = cmdHob1.ExecuteNonQuery();
+            int numEffected = insertHob == "" ? numAffected : cmdHob1.ExecuteNonQuery();
+            tran.Commit();
             return numEffected;
             }
             catch (Exception ex)
             {
-
+                tran.Rollback();
                 return 0;
             }
 

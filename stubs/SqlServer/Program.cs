@@ -1,6 +1,6 @@
 // A stand-in for Microsoft SQL Server, for the machines where SQL Server can't be had. It listens on 127.0.0.1,
-// speaks the part of TDS 7.4 that Mono's System.Data.SqlClient uses (prelogin, login, SQL batches and
-// sp_executesql calls) and hands each statement to a SQLite database file through Microsoft.Data.Sqlite.
+// speaks the part of TDS 7.4 that Mono's System.Data.SqlClient uses (prelogin, login, SQL batches, sp_executesql
+// calls and local transactions) and hands each statement to a SQLite database file through Microsoft.Data.Sqlite.
 // Usage: SqlServer [PORT] [DATABASE_FILE] [SCHEMA_FILE]; the T-SQL schema runs only on a new database file.
 using System;
 using System.Collections.Generic;
@@ -82,6 +82,11 @@ namespace SqlServer
                         {
                             Rpc(r, w);
                         }
+                        else if (type == 0x0E)
+                        {
+                            r.ReadBytes(r.ReadInt32() - 4);
+                            Transaction(r.ReadUInt16(), w);
+                        }
                         else
                         {
                             continue;
@@ -92,6 +97,12 @@ namespace SqlServer
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine("connection closed: " + ex.Message);
+                }
+                if (Monitor.IsEntered(database))
+                {
+                    // the client left in the middle of a transaction
+                    Execute("ROLLBACK", new Dictionary<string, object>(), new BinaryWriter(Stream.Null));
+                    Monitor.Exit(database);
                 }
             }
         }
@@ -151,6 +162,35 @@ namespace SqlServer
                 t.Write(new byte[] { 16, 0, 0, 0 });
             });
             Done(w, 0x00, 0);
+        }
+
+        //--------------------------------------------------------------------------------------------------
+        // Transaction manager request: begin (5), commit (7) or rollback (8). From begin to its end the
+        // connection keeps the database to itself
+        //--------------------------------------------------------------------------------------------------
+        private static void Transaction(ushort request, BinaryWriter w)
+        {
+            if (request != 5 && request != 7 && request != 8)
+            {
+                throw new NotSupportedException("transaction request " + request);
+            }
+            if (request == 5)
+            {
+                Monitor.Enter(database);
+            }
+            byte[] descriptor = { 8, 1, 0, 0, 0, 0, 0, 0, 0 };
+            Token(w, 0xE3, t =>
+            {
+                // ENVCHANGE 8, 9 or 10: the new descriptor on begin, the old one on commit and rollback
+                t.Write((byte)(request == 5 ? 8 : request + 2));
+                t.Write(request == 5 ? descriptor : new byte[] { 0 });
+                t.Write(request == 5 ? new byte[] { 0 } : descriptor);
+            });
+            Execute(request == 5 ? "BEGIN" : request == 7 ? "COMMIT" : "ROLLBACK", new Dictionary<string, object>(), w);
+            if (request != 5)
+            {
+                Monitor.Exit(database);
+            }
         }
 
         //--------------------------------------------------------------------------------------------------

@@ -100,9 +100,8 @@ namespace SqlServer
                 }
                 if (Monitor.IsEntered(database))
                 {
-                    // the client left in the middle of a transaction
-                    Execute("ROLLBACK", new Dictionary<string, object>(), new BinaryWriter(Stream.Null));
-                    Monitor.Exit(database);
+                    // the client left in the middle of a transaction: roll it back, with no one to tell
+                    Transaction(8, new BinaryWriter(Stream.Null));
                 }
             }
         }

@@ -40,7 +40,6 @@ public class DBservices
     public int insert(Person person)
     {
         SqlConnection con;
-        SqlCommand cmdHob;
         string insertHob;
         string insert;
 
@@ -67,9 +66,9 @@ public class DBservices
             }
 
             //מבצע את הפקודה
-            SqlCommand cmdHob1 = CreateCommand(insertHob, con);
+            SqlCommand cmdHob = CreateCommand(insertHob, con);
 
-            int numEffected = insertHob == "" ? 1 : cmdHob1.ExecuteNonQuery(); // no hobbies: the person row alone
+            int numEffected = insertHob == "" ? 1 : cmdHob.ExecuteNonQuery(); // no hobbies: the person row alone
             return numEffected;
         }
         catch (SqlException sqlEx)
@@ -146,7 +145,7 @@ public class DBservices
     public List<Person> GetPersons(string constring ,string tableName)
     {
         SqlConnection con = null;
-        List<Person> pubilc = new List<Person>();
+        List<Person> persons = new List<Person>();
         try
         {
             con = connect(constring); // create a connection to the database using the connect method
@@ -178,10 +177,10 @@ public class DBservices
                 per.Password = (string)dr["password"];
                 per.UserName = (string)dr["username"];
                 per.Img = (string)dr["img"];
-                pubilc.Add(per);
+                persons.Add(per);
             }
 
-            return pubilc;
+            return persons;
         }
         catch (Exception ex)
         {
@@ -203,12 +202,12 @@ public class DBservices
         SqlConnection con = connect(constring);
         try
         {
-            String selectQuery1 = "SELECT * FROM HobbieForUserNew where id = " + id;
-            SqlCommand cmd1 = new SqlCommand(selectQuery1, con);
-            SqlDataReader dr1 = cmd1.ExecuteReader(CommandBehavior.CloseConnection);
-            while (dr1.Read())
+            String selectQuery = "SELECT * FROM HobbieForUserNew where id = " + id;
+            SqlCommand cmd = new SqlCommand(selectQuery, con);
+            SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            while (dr.Read())
             {
-                int k = Convert.ToInt32(dr1["hob_id"]);
+                int k = Convert.ToInt32(dr["hob_id"]);
                 hobbies.Add(k);
             }
             return hobbies.ToArray();
@@ -311,7 +310,6 @@ public class DBservices
     public int UpdateDetails(Person p,string connectionString, string tableName)
     {
         SqlConnection con;
-        SqlCommand cmdHob;
         string insertHob;
         string update;
 
@@ -341,10 +339,10 @@ public class DBservices
             }
 
             //מבצע את הפקודה
-            SqlCommand cmdHob1 = CreateCommand(insertHob, con);
-            cmdHob1.Transaction = tran;
+            SqlCommand cmdHob = CreateCommand(insertHob, con);
+            cmdHob.Transaction = tran;
 
-            int numEffected = insertHob == "" ? numAffected : cmdHob1.ExecuteNonQuery();
+            int numEffected = insertHob == "" ? numAffected : cmdHob.ExecuteNonQuery();
             tran.Commit();
             return numEffected;
             }

@@ -115,18 +115,18 @@ public class DBservices
     //--------------------------------------------------------------------------------------------------
     private void AddPersonParameters(SqlCommand cmd, Person person)
     {
-        cmd.Parameters.AddWithValue("@name", (object)person.Name ?? "");
-        cmd.Parameters.AddWithValue("@familyName", (object)person.FamilyName ?? "");
+        cmd.Parameters.AddWithValue("@name", person.Name ?? "");
+        cmd.Parameters.AddWithValue("@familyName", person.FamilyName ?? "");
         cmd.Parameters.AddWithValue("@age", person.Age);
         cmd.Parameters.AddWithValue("@height", person.Height);
-        cmd.Parameters.AddWithValue("@gender", (object)person.Gender ?? "");
-        cmd.Parameters.AddWithValue("@address", (object)person.Address ?? "");
-        cmd.Parameters.AddWithValue("@img", (object)person.Img ?? "");
+        cmd.Parameters.AddWithValue("@gender", person.Gender ?? "");
+        cmd.Parameters.AddWithValue("@address", person.Address ?? "");
+        cmd.Parameters.AddWithValue("@img", person.Img ?? "");
         cmd.Parameters.AddWithValue("@active", person.Active);
         cmd.Parameters.AddWithValue("@premium", person.Premium);
-        cmd.Parameters.AddWithValue("@phone", (object)person.Tel ?? "");
-        cmd.Parameters.AddWithValue("@username", (object)person.UserName ?? "");
-        cmd.Parameters.AddWithValue("@password", (object)person.Password ?? "");
+        cmd.Parameters.AddWithValue("@phone", person.Tel ?? "");
+        cmd.Parameters.AddWithValue("@username", person.UserName ?? "");
+        cmd.Parameters.AddWithValue("@password", person.Password ?? "");
     }
 
     //--------------------------------------------------------------------------------------------------
@@ -150,7 +150,7 @@ public class DBservices
         {
             con = connect(constring); // create a connection to the database using the connect method
 
-            String selectQuery = "SELECT * FROM " + tableName; ;
+            String selectQuery = "SELECT * FROM " + tableName;
 
 
             // create a command object
@@ -330,7 +330,7 @@ public class DBservices
         AddPersonParameters(cmd, p);
         try
         {
-            int deleted = deleteRow("hobbieForUserNew", p.Id, con, tran);
+            deleteRow("hobbieForUserNew", p.Id, con, tran);
             int numAffected = cmd.ExecuteNonQuery();
 
             foreach (int hobbie in p.Hobbies ?? new int[0])
@@ -422,7 +422,7 @@ public class DBservices
             con = connect(constring); 
             String selectQuery = "SELECT * FROM " + tableName + " WHERE username=@username";
             SqlCommand cmd = new SqlCommand(selectQuery, con);
-            cmd.Parameters.AddWithValue("@username", (object)userName ?? "");
+            cmd.Parameters.AddWithValue("@username", userName ?? "");
             SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             while (dr.Read())
             {
@@ -469,7 +469,7 @@ public class DBservices
             con = connect(constring);
             String selectQuery = "SELECT * FROM " + tableName + " WHERE username=@username";
             SqlCommand cmd = new SqlCommand(selectQuery, con);
-            cmd.Parameters.AddWithValue("@username", (object)mail ?? "");
+            cmd.Parameters.AddWithValue("@username", mail ?? "");
             SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
             while (dr.Read())
             {
